@@ -35,6 +35,16 @@ namespace tempSolution.Tests
             Window = WaitWindow("Merging Audio/Video tool");
         }
 
+        // Empties a folder of its files, then writes a small file under each name into it; returns the folder.
+        public static string Fill(string folder, params string[] names)
+        {
+            foreach (string file in Directory.GetFiles(folder))
+                File.Delete(file);
+            foreach (string name in names)
+                File.WriteAllText(Path.Combine(folder, name), name);
+            return folder;
+        }
+
         public bool Running => !process.HasExited;
 
         public string Output { get { lock (output) return output.ToString(); } }
