@@ -28,15 +28,16 @@ namespace tempSolution.Tests
         public void MergeDelaysTheAudioByTheOffset()
         {
             Media();
+            string merged;
             using (var app = new App())
             {
                 Merge(app, "0.5");
                 app.Ok("Merge Complete");
-                string merged = Path.GetFileName(Directory.GetFiles(Output).Single());
-                Assert.Matches(@"^Merged_\d{14}\.mp4$", merged);
-                app.WaitOutput(merged);
+                merged = Directory.GetFiles(Output).Single();
+                Assert.Matches(@"^Merged_\d{14}\.mp4$", Path.GetFileName(merged));
+                app.WaitOutput(Path.GetFileName(merged));
             }
-            string[] probe = App.Run("ffprobe", $"-v error -show_entries stream=codec_type:format=duration -of csv=p=0 \"{Directory.GetFiles(Output)[0]}\"").Split('\n');
+            string[] probe = App.Run("ffprobe", $"-v error -show_entries stream=codec_type:format=duration -of csv=p=0 \"{merged}\"").Split('\n');
             Assert.Equal(new[] { "video", "audio" }, probe.Take(2));
             Assert.InRange(double.Parse(probe[2], System.Globalization.CultureInfo.InvariantCulture), 2.4, 2.6);
         }
