@@ -55,6 +55,19 @@ namespace tempSolution.Tests
         }
 
         [Fact]
+        public void FailedFfmpegIsReported()
+        {
+            Media();
+            App.Fill(Video, "clip.mp4");
+            using (var app = new App())
+            {
+                Merge(app, "0.5");
+                app.WaitWindow("Error");
+            }
+            Assert.Empty(Directory.GetFiles(Output));
+        }
+
+        [Fact]
         public void EmptyVideoFolderIsReported()
         {
             Media();

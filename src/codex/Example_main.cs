@@ -107,6 +107,8 @@ namespace tempSolution
             {
                 process = Process.Start(startInfo);
                 process.WaitForExit();
+                if (process.ExitCode != 0)
+                    throw new Exception("ffmpeg exited with code " + process.ExitCode + ".");
 
                 MessageBox.Show("Video and audio merged successfully!", "Merge Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
