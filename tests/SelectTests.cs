@@ -26,14 +26,17 @@ namespace tempSolution.Tests
         public void SelectAudioReplacesOnlyTheMicAudio()
         {
             string audio = App.Fill(Path.Combine(App.Dir, "Audio"), "Mic_audio_old.mp4", "music.mp4");
-            App.Fill(Picked, "Mic_audio_new.mp4");
+            App.Fill(Picked, "first.mp3", "second.mp3");
             using (var app = new App())
             {
                 app.Click(app.Window, 224, 80);
-                app.Pick("Select an Audio File", Path.Combine(Picked, "Mic_audio_new.mp4"));
+                app.Pick("Select an Audio File", Path.Combine(Picked, "first.mp3"));
+                app.Ok("Success");
+                app.Click(app.Window, 224, 80);
+                app.Pick("Select an Audio File", Path.Combine(Picked, "second.mp3"));
                 app.WaitWindow("Success");
             }
-            Assert.Equal(new[] { "Mic_audio_new.mp4", "music.mp4" }, Directory.GetFiles(audio).Select(Path.GetFileName).OrderBy(name => name));
+            Assert.Equal(new[] { "Mic_audio_second.mp3", "music.mp4" }, Directory.GetFiles(audio).Select(Path.GetFileName).OrderBy(name => name));
         }
     }
 }

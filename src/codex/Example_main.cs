@@ -153,6 +153,7 @@ namespace tempSolution
 
             // Delete any files in the Audio folder that contain "Mic_audio" in the name
             string[] filesToDelete = Directory.GetFiles(audioFolder, "*.mp4")
+                                              .Concat(Directory.GetFiles(audioFolder, "*.mp3"))
                                               .Where(file => Path.GetFileName(file).Contains("Mic_audio"))
                                               .ToArray();
 
@@ -173,8 +174,8 @@ namespace tempSolution
                 // Specify the destination folder path (relative to the executable)
                 string destinationFolder = Path.Combine(Application.StartupPath, "Audio");
 
-                // Construct the destination file path
-                string destinationFile = Path.Combine(destinationFolder, Path.GetFileName(selectedFile));
+                // Construct the destination file path, named Mic_audio so that the next selection replaces it
+                string destinationFile = Path.Combine(destinationFolder, "Mic_audio_" + Path.GetFileName(selectedFile));
 
                 // Copy the selected audio file to the destination folder
                 File.Copy(selectedFile, destinationFile, true);
