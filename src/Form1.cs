@@ -36,7 +36,7 @@ namespace tempSolution
             InitializeComponent();
             txtOffset.Text = offset.ToString();
         }
-        private void test2()
+        private void MergeVideoAndAudio()
         {
             string exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location); // Exe directory
             string videoDirectory = Path.Combine(exePath, "Video");
@@ -44,12 +44,12 @@ namespace tempSolution
             string outputDirectory = Path.Combine(exePath, "Output");
 
 
-            string[] filesToDelete1 = Directory.GetFiles(outputDirectory, "*.mp4");
+            string[] outputFilesToDelete = Directory.GetFiles(outputDirectory, "*.mp4");
 
 
             // Eliminar los archivos
 
-            foreach (string file in filesToDelete1)
+            foreach (string file in outputFilesToDelete)
             {
                 File.Delete(file);
 
@@ -138,7 +138,7 @@ namespace tempSolution
             if (double.TryParse(txtOffset.Text, out double offsetValue))
             {
                 offset = offsetValue;
-                test2();
+                MergeVideoAndAudio();
             }
             else
             {
