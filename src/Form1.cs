@@ -76,7 +76,7 @@ namespace tempSolution
 
             string videoPath = videoFiles[0]; // First video file in the folder
             string audioPath = audioFiles[0]; // First audio file in the folder
-            string outputPath = Path.Combine(exePath, "Output", $"Merged_{DateTime.Now.ToString("yyyyMMddHHmmss")}.mp4");
+            string outputPath = Path.Combine(outputDirectory, $"Merged_{DateTime.Now.ToString("yyyyMMddHHmmss")}.mp4");
 
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.FileName = ffmpegPath;
@@ -112,9 +112,7 @@ namespace tempSolution
 
                 MessageBox.Show("Video and audio merged successfully!", "Merge Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                string outputFolder = Path.GetDirectoryName(outputPath);
-
-                Process.Start("explorer.exe", outputFolder); // Open the output folder
+                Process.Start("explorer.exe", outputDirectory); // Open the output folder
             }
             catch (Exception ex)
             {
